@@ -222,9 +222,9 @@ namespace ScratchDataViewer {
 
 				DataChart.MouseClick += ChartClick;
 				DataChart.MouseMove += ChartMove;
-				// The full file path is stored here and later used as the export dialog's starting
+				// The file's folder is stored here and later used as the export dialog's starting
 				// directory.
-				InitialDirectory = System.IO.Path.GetFullPath(DataFile);
+				InitialDirectory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(DataFile));
 			}
 			else {
 				System.Windows.Forms.MessageBox.Show("This file is not in the correct format: " + DataFile);
@@ -237,9 +237,9 @@ namespace ScratchDataViewer {
 
 		/// <summary>
 		/// The extension is dropped, keeping any inner dots. If an underscore is present, the title
-		/// becomes the first part followed by ", Scratch " and the second part. For example,
-		/// "A12_3.sdf" becomes "A12, Scratch 3". A name without a dot is used whole, including its
-		/// path.
+		/// becomes everything before the last underscore followed by ", Scratch " and the last part.
+		/// For example, "A12_3.sdf" becomes "A12, Scratch 3" and "Plaque_07_3.csv" becomes
+		/// "Plaque_07, Scratch 3". A name without a dot is used whole, including its path.
 		/// </summary>
 		public void MangleGraphTitle(string SourceFileName) {
 			GraphTitle = System.IO.Path.GetFileName(SourceFileName);
@@ -254,7 +254,7 @@ namespace ScratchDataViewer {
 					string StrBase1 = StrSplit[0];
 					for(int i = 1; i < StrSplit.Length - 1; i++)
 						StrBase1 = StrBase1 + "_" + StrSplit[i];
-					GraphTitle = StrSplit[0] + ", Scratch " + StrSplit[1];
+					GraphTitle = StrBase1 + ", Scratch " + StrSplit[StrSplit.Length - 1];
 				}
 				else {
 					GraphTitle = StrSplit[0];

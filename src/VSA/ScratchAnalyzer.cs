@@ -445,10 +445,9 @@ namespace VSA
                     string temp = Path.GetTempPath();
                     try
                     {
-                        // The tool is given the path as temp + filename with no separator, while
-                        // here a backslash is inserted. GetTempPath ends with a separator, so both
-                        // refer to the same file.
-                        subImage.Save(temp + "\\" + filename + ".png", ImageFormat.Png);
+                        // The tool is given the path as temp + filename with no separator.
+                        // GetTempPath ends with a separator, so both refer to the same file.
+                        subImage.Save(Path.Combine(temp, filename + ".png"), ImageFormat.Png);
                     }
                     catch (Exception e)
                     {
@@ -457,22 +456,22 @@ namespace VSA
                     ProcessStartInfo start = new ProcessStartInfo();
                     start.CreateNoWindow = true;
                     start.UseShellExecute = true;
-                    start.FileName = Path.GetDirectoryName(Application.ExecutablePath) + "\\script\\analysis\\ta1.exe";
+                    start.FileName = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "script", "analysis", "ta1.exe");
                     start.WindowStyle = ProcessWindowStyle.Hidden;
                     // Arguments are the image path, the sensitivity, a fixed 90, and the
                     // suppression. The tool is expected to write <image>.png.ppm next to the
                     // input.
                     start.Arguments = "\"" + temp + filename + ".png\" " + textureSensitivity.ToString() + " 90 " + textureSuppression.ToString();
-                    start.WorkingDirectory = Path.GetDirectoryName(Application.ExecutablePath) + "\\script\\analysis\\";
+                    start.WorkingDirectory = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "script", "analysis");
 
                     Console.WriteLine(start.FileName + " "+start.Arguments+" "+ start.WorkingDirectory);
 
                     Process p = Process.Start(start);
                     p.WaitForExit();
 
-                    Bitmap remade = ReadBitmapFromPPM(temp + "\\" + filename + ".png.ppm");
-                    File.Delete(temp + "\\" + filename + ".png.ppm");
-                    File.Delete(temp + "\\" + filename + ".png");
+                    Bitmap remade = ReadBitmapFromPPM(Path.Combine(temp, filename + ".png.ppm"));
+                    File.Delete(Path.Combine(temp, filename + ".png.ppm"));
+                    File.Delete(Path.Combine(temp, filename + ".png"));
 
                     // Undoes the 90° rotation applied before saving, so the rows line up with the
                     // scratch length again.
@@ -977,7 +976,7 @@ namespace VSA
             }
 
             _subject.scratchData.data.FindScratchStart();
-            int pixelsPerTimePeriod = (int)Math.Ceiling(_subject.scratchData.data.Length / _subject.scratchData.data.Velocity * _subject.scratchData.data.CaptureRate);
+            int pixelsPerTimePeriod = (int)Math.Ceiling((Double)_subject.scratchData.data.Length / _subject.scratchData.data.Velocity * _subject.scratchData.data.CaptureRate);
             double pixelsPerMm = _subject.scratchData.data.Length * 300 / 25.4;
 
             thresholded.UnlockBits(bitmapData);
@@ -1199,8 +1198,8 @@ namespace VSA
 
 
             // The denominator for the percentage of detected pixels in MarBarrelCountAnalyze.
-            // ContrastMarCountPixels is not reset in this method, so it carries over between
-            // calls.
+            // ContrastMarCountPixels starts again from 0, so each call counts its own pixels.
+            ContrastMarCountPixels = 0;
             TotalMarCountPixels = ConvertMmToPixels(_subject.scratchData.tipWidth - 1) * ConvertMmToPixels(_subject.scratchData.lengthmm);
 
             for (int y = startY; y < ConvertMmToPixels(_subject.scratchData.lengthmm) + startY; y++)
@@ -1509,7 +1508,7 @@ namespace VSA
             }
 
             _subject.scratchData.data.FindScratchStart();
-            int pixelsPerTimePeriod = (int)Math.Ceiling(_subject.scratchData.data.Length / _subject.scratchData.data.Velocity * _subject.scratchData.data.CaptureRate);
+            int pixelsPerTimePeriod = (int)Math.Ceiling((Double)_subject.scratchData.data.Length / _subject.scratchData.data.Velocity * _subject.scratchData.data.CaptureRate);
             double pixelsPerMm = _subject.scratchData.data.Length * 300 / 25.4;
 
             // Reversed so the curve runs in the direction the image faces after the callers rotate
@@ -2030,10 +2029,12 @@ namespace VSA
                     // draw source into dest
                     System.Drawing.Drawing2D.Matrix mDest = new System.Drawing.Drawing2D.Matrix();
                     // Adds half the destination size after the rotation, so the chosen centre
-                    // point lands exactly at the middle of bmpDest.
+                    // point lands exactly at the middle of bmpDest. The points are moved rather
+                    // than the Graphics given the Transform: libgdiplus misplaces a parallelogram
+                    // drawn through a transformed Graphics.
                     mDest.Translate(bmpDest.Width / 2, bmpDest.Height / 2,
                                    System.Drawing.Drawing2D.MatrixOrder.Append);
-                    gDest.Transform = mDest;
+                    mDest.TransformPoints(pts);
                     gDest.DrawImage(bmpSrc, pts);
                     return bmpDest;
                 }

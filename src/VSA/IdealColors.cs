@@ -1,0 +1,9 @@
+namespace VSA
+{
+    public enum IdealColors
+    {
+        Red,
+        Green,
+        Blue
+    }
+}
