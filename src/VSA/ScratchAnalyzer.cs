@@ -645,8 +645,9 @@ namespace VSA
             {
 
                 // The walk ends when both flag counts in the window fall below their weighted
-                // limits, meaning the scratch has faded. The reported position steps back 2 tip
-                // widths plus the remaining count.
+                // limits, meaning the scratch has faded. The reported position is the last
+                // flagged row (i plus the remaining count) less the mar's start row, half a tip
+                // width into the crop.
                 if (contTarget < contLimit && skipTarget < skipLimit)
                 {
                     Graphics gBuffer = Graphics.FromImage(leveled);
@@ -654,7 +655,7 @@ namespace VSA
                     gBuffer.DrawLine(userPen, new Point(0, i + contTarget), new Point(leveled.Width, i + contTarget));
 
 
-                    return i - ConvertMmToPixels(_subject.scratchData.tipWidth * 2) + contTarget;
+                    return i - ConvertMmToPixels(_subject.scratchData.tipWidth / 2) + contTarget;
                 }
 
                 Color posCol = leveled.GetPixel(0, i);
