@@ -34,7 +34,7 @@ namespace ScratchDataViewer {
 
 			Label valueLabel = new Label();
 			valueLabel.AutoSize = true;
-			valueLabel.Location = new System.Drawing.Point(170, 12 + row * 22);
+			valueLabel.Location = new System.Drawing.Point(200, 12 + row * 22);
 			valueLabel.Text = "-";
 			this.Controls.Add(valueLabel);
 			return valueLabel;
@@ -55,7 +55,7 @@ namespace ScratchDataViewer {
 			this.label1XPositionTare = AddRow("X Position Tare Value", 10);
 			this.labelZDepthTare = AddRow("Z Depth Tare Value", 11);
 			this.labelComments = AddRow("Comments", 12);
-			this.ClientSize = new System.Drawing.Size(420, 310);
+			this.ClientSize = new System.Drawing.Size(450, 310);
 			this.Name = "ScratchProperties";
 			this.Text = "Scratch Properties";
 			this.ResumeLayout(false);
