@@ -13,17 +13,12 @@ namespace VSA.Tests
     {
         private readonly string _folder = TestFiles.NewFolder();
 
-        // The drawing: visible for 296 rows (25.06 mm) of the 40 mm scratch, so it becomes
-        // visible 14.94 mm along the data, where the load is 2 + 0.7 * 14.94 N.
-        private const double VisibleMm = 296 * 25.4 / 300;
-        private const double OnsetLoad = 2 + 0.7 * (40 - VisibleMm);
+        private const double VisibleMm = TestFiles.VisibleMm;
+        private const double OnsetLoad = TestFiles.OnsetLoad;
 
         private ScratchProject NewProject(string mode, bool mar)
         {
-            string scan = mar ? TestFiles.DrawScan(Path.Combine(_folder, "mar.png"), 200, 59)
-                              : TestFiles.DrawScan(Path.Combine(_folder, "scratch.png"), 194, 12);
-            string data = TestFiles.WriteScratch4(Path.Combine(_folder, "Plaque_07_3.csv"));
-            return Program.OpenProject(new[] { Path.Combine(_folder, "p.vsa"), scan, mode, mar ? "5" : "1", data, "200", "100", "200", "573" });
+            return TestFiles.NewProject(_folder, mode, mar);
         }
 
         [Theory]

@@ -114,7 +114,21 @@ namespace VSA.Tests
             return Path.Combine(folder, "ta1.exe");
         }
 
-        public static readonly Point Start = new Point(200, 100);
-        public static readonly Point End = new Point(200, 573);
+        // The drawing: visible for 296 rows (25.06 mm) of the 40 mm scratch, so it becomes
+        // visible 14.94 mm along the data, where the load is 2 + 0.7 * 14.94 N.
+        public const double VisibleMm = 296 * 25.4 / 300;
+        public const double OnsetLoad = 2 + 0.7 * (40 - VisibleMm);
+
+        /// <summary>
+        /// A project made by the program's start from a drawn scan and a data file: a 1 mm
+        /// scratch centred on the points, or a 5 mm mar to the right of them.
+        /// </summary>
+        public static ScratchProject NewProject(string folder, string mode, bool mar, bool referenceStrip = false)
+        {
+            string scan = mar ? DrawScan(Path.Combine(folder, "mar.png"), 200, 59, referenceStrip)
+                              : DrawScan(Path.Combine(folder, "scratch.png"), 194, 12);
+            string data = WriteScratch4(Path.Combine(folder, "Plaque_07_3.csv"));
+            return Program.OpenProject(new[] { Path.Combine(folder, "p.vsa"), scan, mode, mar ? "5" : "1", data, "200", "100", "200", "573" });
+        }
     }
 }

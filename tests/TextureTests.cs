@@ -13,15 +13,12 @@ namespace VSA.Tests
     {
         private readonly string _folder = TestFiles.NewFolder();
 
-        private const double VisibleMm = 296 * 25.4 / 300;
-        private const double OnsetLoad = 2 + 0.7 * (40 - VisibleMm);
+        private const double VisibleMm = TestFiles.VisibleMm;
+        private const double OnsetLoad = TestFiles.OnsetLoad;
 
         private ScratchAnalyzer NewAnalyzer(bool mar, out Scratch scratch, bool referenceStrip = false)
         {
-            string scan = mar ? TestFiles.DrawScan(Path.Combine(_folder, "mar.png"), 200, 59, referenceStrip)
-                              : TestFiles.DrawScan(Path.Combine(_folder, "scratch.png"), 194, 12);
-            string data = TestFiles.WriteScratch4(Path.Combine(_folder, "P_1.csv"));
-            ScratchProject project = Program.OpenProject(new[] { Path.Combine(_folder, "p.vsa"), scan, "None", mar ? "5" : "1", data, "200", "100", "200", "573" });
+            ScratchProject project = TestFiles.NewProject(_folder, "None", mar, referenceStrip);
             scratch = project.scratches[0];
             return new ScratchAnalyzer(scratch, project);
         }
