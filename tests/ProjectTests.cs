@@ -135,6 +135,20 @@ namespace VSA.Tests
         }
 
         [Fact]
+        public void SavedProject_ScratchWithoutResultImages_KeepsItsData()
+        {
+            ScratchProject project = NewProject("None", false);
+            Program.Analyze(project);
+            string file = Path.Combine(_folder, "unanalysed.vsa");
+
+            new ScratchProjectSerializer().SerializeObject(file, project);
+            ScratchProject reopened = new ScratchProjectSerializer().DeSerializeObject(file);
+
+            Assert.Null(reopened.scratches[0].processedImage);
+            Assert.Equal(project.scratches[0].scratchData.data.ZLoad, reopened.scratches[0].scratchData.data.ZLoad);
+        }
+
+        [Fact]
         public void ShowResults_TabulatesEachScratchAndJoinsItsViewers()
         {
             ScratchProject project = NewProject("Standard", false);

@@ -10,9 +10,10 @@ using ScratchDataViewer;
 namespace VSA
 {
     [Serializable()]
-    public class Scratch : ISerializable
+    public class Scratch : ISerializable, IDeserializationCallback
     {
         public ScratchInfo scratchData;
+        [NonSerialized] private object readScratchData; //The boxed ScratchInfo as read: Mono sets its data into it after the constructor
         public string processedImageFileName; //FileName for processed image
         public Bitmap processedImage; //Thumbnail Scaled to fit
         public Bitmap preProcessedScratchRegion;
@@ -185,7 +186,7 @@ namespace VSA
                 StartAnalysisAt = (int)info.GetValue("StartAnalysisAt", typeof(int));
             }
 
-            scratchData = (ScratchInfo)info.GetValue("scratchData", typeof(ScratchInfo));
+            readScratchData = info.GetValue("scratchData", typeof(ScratchInfo));
             processedImageFileName = (string)info.GetValue("processedImageFileName", typeof(string));
             processedImage = (Bitmap)info.GetValue("processedImage", typeof(Bitmap));
             scanImageFileName = (string)info.GetValue("scanImageFileName", typeof(string));
@@ -223,6 +224,11 @@ namespace VSA
             info.AddValue("StartAnalysisAt", StartAnalysisAt);
         }
         #endregion
+
+        public void OnDeserialization(object sender)
+        {
+            scratchData = (ScratchInfo)readScratchData;
+        }
 
         public override string ToString()
         {
