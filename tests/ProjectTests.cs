@@ -4,6 +4,9 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Xunit;
 
@@ -49,8 +52,9 @@ namespace VSA.Tests
         }
 
         [Theory]
-        // Scratch: every pixel of the 16-pixel band in the 296 visible rows, over 473 rows by 2 mm.
-        [InlineData("ScratchContrastProportion", false, 296 * 16 * 100.0 / (473 * 24))]
+        // Scratch: the 12 drawn pixels of the band in the 296 visible rows, over 473 rows by 2 mm;
+        // the background beside the band stays unmeasured.
+        [InlineData("ScratchContrastProportion", false, 296 * 12 * 100.0 / (473 * 24))]
         // Mar: every pixel of the 57-pixel band in the 296 visible rows, over 473 rows by 4 mm.
         [InlineData("MarContrastProportion", true, 296 * 57 * 100.0 / (473 * 48))]
         public void Analyze_ProportionModes_GiveTheShareOfDetectedPixels(string mode, bool mar, double expected)
@@ -73,6 +77,29 @@ namespace VSA.Tests
             analyzer.MarBarrelCountAnalyze();
 
             Assert.Equal(first, project.scratches[0].ScratchLength);
+        }
+
+        [Fact]
+        public void Analyze_ScratchWithoutLoadData_MeasuresTheLengthAlone()
+        {
+            ScratchProject project = NewProject("Standard", false);
+            project.scratches[0].scratchData.data = null;
+
+            Program.Analyze(project);
+
+            Assert.Equal(VisibleMm, project.scratches[0].ScratchLength, 0);
+            Assert.Equal(0, project.scratches[0].MeanNormalLoadAtStart);
+        }
+
+        [Fact]
+        public void Analyze_MarBarrelFromAStartNearTheCropsEnd_FindsNoMarToFollow()
+        {
+            ScratchProject project = NewProject("MarBarrel", true);
+            project.scratches[0].StartAnalysisAt = 108;
+
+            Program.Analyze(project);
+
+            Assert.Equal(0, project.scratches[0].ScratchLength);
         }
 
         [Fact]
@@ -148,6 +175,38 @@ namespace VSA.Tests
             Assert.Equal(project.scratches[0].scratchData.data.ZLoad, reopened.scratches[0].scratchData.data.ZLoad);
         }
 
+        [Serializable]
+        public class NotAProject : ISerializable
+        {
+            public static bool Made;
+
+            public NotAProject()
+            {
+            }
+
+            protected NotAProject(SerializationInfo info, StreamingContext context)
+            {
+                Made = true;
+            }
+
+            public void GetObjectData(SerializationInfo info, StreamingContext context)
+            {
+            }
+        }
+
+        [Fact]
+        public void DeSerializeObject_FileHoldingAnotherType_MakesNoneOfIt()
+        {
+            string file = Path.Combine(_folder, "other.vsa");
+            using (Stream stream = File.Create(file))
+            {
+                new BinaryFormatter().Serialize(stream, new NotAProject());
+            }
+
+            Assert.Throws<SerializationException>(() => new ScratchProjectSerializer().DeSerializeObject(file));
+            Assert.False(NotAProject.Made);
+        }
+
         [Fact]
         public void ShowResults_TabulatesEachScratchAndJoinsItsViewers()
         {
@@ -168,6 +227,15 @@ namespace VSA.Tests
                     Assert.Same(project.scratches[0].scratchData.data, imageViewer.SDV.data);
                     Assert.True(imageViewer.SDV.GraphLoaded);
                     Assert.Equal("Plaque_07, Scratch 3", imageViewer.SDV.GraphTitle);
+
+                    // Assist > Start Analysis From ..., then a click 150 pixels along the image,
+                    // which begins 2 mm (23 pixels) before the scratch.
+                    imageViewer.ScratchStartOffset = 2;
+                    imageViewer.MainMenuStrip.Items.Cast<ToolStripMenuItem>().SelectMany(menu => menu.DropDownItems.OfType<ToolStripMenuItem>())
+                               .Single(item => item.Text == "Start Analysis From ...").PerformClick();
+                    typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                                   .Invoke(imageViewer.ScratchImage, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 150, 40, 0) });
+                    Assert.Equal(150 - 23, project.scratches[0].StartAnalysisAt);
                 }
                 finally
                 {

@@ -76,13 +76,16 @@ namespace VSA.Tests
             source.ScratchLength = 12;
             source.MeanNormalLoadAtStart = 8;
             source.StartAnalysisAt = 30;
+            source.Gamma = 1.8;
+            source.SinglePointNormalization = true;
 
             Scratch copy = new Scratch();
             copy.Copy(source);
 
             Assert.Equal("A", copy.scratchName);
             Assert.Equal(new Point(3, 4), copy.scratchData.startPoint);
-            Assert.Equal(new[] { 5, 12, 8, 30.0 }, new[] { copy.scratchData.tipWidth, copy.ScratchLength, copy.MeanNormalLoadAtStart, copy.StartAnalysisAt });
+            Assert.Equal(new[] { 5, 12, 8, 30.0, 1.8 }, new[] { copy.scratchData.tipWidth, copy.ScratchLength, copy.MeanNormalLoadAtStart, copy.StartAnalysisAt, copy.Gamma });
+            Assert.True(copy.SinglePointNormalization);
             Assert.NotSame(source.processedImage, copy.processedImage);
             Assert.NotSame(source.scratchData.data, copy.scratchData.data);
             source.scratchData.data.ZLoad.Add(10);

@@ -89,6 +89,11 @@ namespace VSA.Tests
 
             // 5 N is passed 43 samples into the scratch and 20 N 258 in, 21.5 mm apart.
             Assert.Equal(new[] { 43, 258, 21.5 }, output["Load Offset Config"].Take(3));
+
+            // Without load data there are brightness rows and no load offsets.
+            scratch.scratchData.data = null;
+            Assert.True(analyzer.MarStatisticsAnalyzeImproved(out output, 5, 20));
+            Assert.Equal(new[] { "Background Linear Brightness", "Mar Path Linear Brightness" }, output.Keys);
         }
 
         [Fact]

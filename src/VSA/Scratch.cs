@@ -150,6 +150,8 @@ namespace VSA
             MeanNormalLoadAtStart = other.MeanNormalLoadAtStart;
 
             StartAnalysisAt = other.StartAnalysisAt;
+            Gamma = other.Gamma;
+            SinglePointNormalization = other.SinglePointNormalization;
         }
 
         #region ISerializable Members

@@ -174,6 +174,8 @@ namespace VSA
 
 					_subject.processedImage.RotateFlip(RotateFlipType.Rotate90FlipNone);
 					_subject.preProcessedScratchRegion.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                    // The load offsets need the scratch's load data.
+                    if(_subject.scratchData.data == null) return true;
                     // findLoad returns -1 when the load is never reached, so pointsOffset or
                     // pointsEnd can be -1 here.
                     double pointsOffset = startLoad > 0 ? findLoad(startLoad, _subject.scratchData.data) : 0.0;
@@ -343,8 +345,11 @@ namespace VSA
 
                             Drawing.Rectangle(mUImage, new Rectangle(b, a, ConvertMmToPixels(1), ConvertMmToPixels(1)), Color.LightGreen);
 
-                            UnmanagedImage cropped = UnmanagedImage.FromManagedImage(subImage.Clone(new Rectangle(b, a, ConvertMmToPixels(1), ConvertMmToPixels(1)), PixelFormat.Format8bppIndexed));
+                            Bitmap block = subImage.Clone(new Rectangle(b, a, ConvertMmToPixels(1), ConvertMmToPixels(1)), PixelFormat.Format8bppIndexed);
+                            UnmanagedImage cropped = UnmanagedImage.FromManagedImage(block);
                             ImageStatistics cs = new ImageStatistics(cropped);
+                            cropped.Dispose();
+                            block.Dispose();
                             Histogram histo = cs.Gray;
 
                             int highestValue = 0;
@@ -391,8 +396,11 @@ namespace VSA
                             if (b < ConvertMmToPixels(2.5) - 1 || b > ConvertMmToPixels(13) - 1)
                                 continue;
                             
-                            UnmanagedImage cropped = UnmanagedImage.FromManagedImage(subImage.Clone(new Rectangle(b, a, ConvertMmToPixels(1), ConvertMmToPixels(1)), PixelFormat.Format8bppIndexed));
+                            Bitmap block = subImage.Clone(new Rectangle(b, a, ConvertMmToPixels(1), ConvertMmToPixels(1)), PixelFormat.Format8bppIndexed);
+                            UnmanagedImage cropped = UnmanagedImage.FromManagedImage(block);
                             ImageStatistics cs = new ImageStatistics(cropped);
+                            cropped.Dispose();
+                            block.Dispose();
                             Histogram histo = cs.Gray;
 
                             int highestValue = 0;
@@ -641,7 +649,7 @@ namespace VSA
             // Scans the flags from the scan start for the scratch length. contTarget and
             // skipTarget count how many flagged rows lie in the lookahead window of
             // skipCoefficient rows (3 tip widths).
-            for (int i = startScan + 1; i < startScan + lengthPixels; i++)
+            for (int i = startScan + 1; i < startScan + lengthPixels && i < leveled.Height; i++)
             {
 
                 // The walk ends when both flag counts in the window fall below their weighted
@@ -653,6 +661,8 @@ namespace VSA
                     Graphics gBuffer = Graphics.FromImage(leveled);
                     Pen userPen = new Pen(System.Drawing.Color.Aquamarine);
                     gBuffer.DrawLine(userPen, new Point(0, i + contTarget), new Point(leveled.Width, i + contTarget));
+                    userPen.Dispose();
+                    gBuffer.Dispose();
 
 
                     return i - ConvertMmToPixels(_subject.scratchData.tipWidth / 2) + contTarget;
@@ -712,6 +722,8 @@ namespace VSA
                     Graphics gBuffer = Graphics.FromImage(leveled);
                     Pen userPen = new Pen(System.Drawing.Color.Aquamarine);
                     gBuffer.DrawLine(userPen, new Point(0, i + contTarget), new Point(leveled.Width, i + contTarget));
+                    userPen.Dispose();
+                    gBuffer.Dispose();
 
 
                     return i - ConvertMmToPixels(_subject.scratchData.tipWidth * 2) + contTarget;
@@ -769,10 +781,10 @@ namespace VSA
         /// <returns>Mean Background Brightness per row on a scale of 0-255</returns>
         private double[] CalculateBackgroundMap(Bitmap brightness)
         {
-            // Background rows are sampled from two 2 mm wide patches, one at 2 mm and one at 3 +
-            // 1.5 × tipWidth mm across the crop made by CreateSubImage. Each patch is 1 mm plus
-            // one pixel tall, ending at row i. The resulting map is indexed from startY, 2 mm into
-            // the crop.
+            // Background rows are sampled from two 2 mm wide patches, one at 1 mm and one at 3 +
+            // 1.5 × tipWidth mm across the crop made by CreateSubImage, so one lies on each side
+            // of the band. Each patch is 1 mm plus one pixel tall, ending at row i. The resulting
+            // map is indexed from startY, 2 mm into the crop.
             double addInMm = 2, width = _subject.scratchData.tipWidth;
             int startY = ConvertMmToPixels(addInMm);
             int width_t = ConvertMmToPixels(width);
@@ -784,7 +796,7 @@ namespace VSA
             double mean = 0d;
             for (int i = startY; i < startY + height; i++)
             {
-                Rectangle defLeft = new Rectangle(ConvertMmToPixels(2), i - ConvertMmToPixels(1), ConvertMmToPixels(2), ConvertMmToPixels(1) + 1);
+                Rectangle defLeft = new Rectangle(ConvertMmToPixels(1), i - ConvertMmToPixels(1), ConvertMmToPixels(2), ConvertMmToPixels(1) + 1);
                 Rectangle defRight = new Rectangle(ConvertMmToPixels(3 + width * 1.5), i - ConvertMmToPixels(1), ConvertMmToPixels(2), ConvertMmToPixels(1) + 1);
                 Console.WriteLine("i: " + i + " LR: " + defLeft);
                 // Gamma on the scratch is set to 1.0 only while sampling and restored afterwards,
@@ -976,9 +988,12 @@ namespace VSA
                 }
             }
 
-            _subject.scratchData.data.FindScratchStart();
-            int pixelsPerTimePeriod = (int)Math.Ceiling((Double)_subject.scratchData.data.Length / _subject.scratchData.data.Velocity * _subject.scratchData.data.CaptureRate);
-            double pixelsPerMm = _subject.scratchData.data.Length * 300 / 25.4;
+            if (_subject.scratchData.data != null)
+            {
+                _subject.scratchData.data.FindScratchStart();
+                int pixelsPerTimePeriod = (int)Math.Ceiling((Double)_subject.scratchData.data.Length / _subject.scratchData.data.Velocity * _subject.scratchData.data.CaptureRate);
+                double pixelsPerMm = _subject.scratchData.data.Length * 300 / 25.4;
+            }
 
             thresholded.UnlockBits(bitmapData);
 
@@ -1099,7 +1114,7 @@ namespace VSA
             
             _subject.ScratchLength = 50;
             
-            _subject.scratchData.data.FindScratchStart();
+            if (_subject.scratchData.data != null) _subject.scratchData.data.FindScratchStart();
 
             output = new Dictionary<string, double[]>(){{"Background Linear Brightness", backgroundLinearBrightness }, {"Mar Path Linear Brightness", marPathLinearBrightness}};
 
@@ -1508,9 +1523,12 @@ namespace VSA
                 }
             }
 
-            _subject.scratchData.data.FindScratchStart();
-            int pixelsPerTimePeriod = (int)Math.Ceiling((Double)_subject.scratchData.data.Length / _subject.scratchData.data.Velocity * _subject.scratchData.data.CaptureRate);
-            double pixelsPerMm = _subject.scratchData.data.Length * 300 / 25.4;
+            if (_subject.scratchData.data != null)
+            {
+                _subject.scratchData.data.FindScratchStart();
+                int pixelsPerTimePeriod = (int)Math.Ceiling((Double)_subject.scratchData.data.Length / _subject.scratchData.data.Velocity * _subject.scratchData.data.CaptureRate);
+                double pixelsPerMm = _subject.scratchData.data.Length * 300 / 25.4;
+            }
 
             // Reversed so the curve runs in the direction the image faces after the callers rotate
             // it.
@@ -1709,7 +1727,7 @@ namespace VSA
 
         private byte TexturedNormalizeChannel(byte RGBSource, double channelLow, double channelHigh, double idealLow, double idealHigh)
         {
-            return (byte)Math.Max(255.0, Math.Max(0.0, idealLow + (ColorFunctions.SrgbGammaDecompression(RGBSource) - channelLow)
+            return (byte)Math.Min(255.0, Math.Max(0.0, idealLow + (ColorFunctions.SrgbGammaDecompression(RGBSource) - channelLow)
                                  * (idealHigh - idealLow)
                                  / (channelHigh - channelLow)));
             
@@ -1850,6 +1868,7 @@ namespace VSA
             {
                 System.Windows.Forms.MessageBox.Show("The target scratch cannot be cropped because part of it's analysis area lies outside of the image.  Scratch " + _subject.scratchName + " " + _subject.StartAnalysisAt.ToString() + " " + cloneRect.ToString());
             }
+            temp.Dispose();
             Console.WriteLine(cloneRect.ToString());
 
             return returnImage;
@@ -1895,6 +1914,7 @@ namespace VSA
             {
                 System.Windows.Forms.MessageBox.Show("The target scratch cannot be cropped because part of it's analysis area lies outside of the image.  Scratch " + _subject.scratchName + " " + _subject.StartAnalysisAt.ToString() + " " + cloneRect.ToString());
             }
+            temp.Dispose();
             Console.WriteLine(cloneRect.ToString());
 
             return returnImage;
@@ -1965,6 +1985,7 @@ namespace VSA
             {
 				System.Windows.Forms.MessageBox.Show("The target scratch cannot be cropped because part of it's analysis area lies outside of the image.  Scratch " + _subject.scratchName + " " + _subject.StartAnalysisAt.ToString() + " " + cloneRect.ToString());
             }
+            temp.Dispose();
             Console.WriteLine(cloneRect.ToString());
 
             return returnImage;

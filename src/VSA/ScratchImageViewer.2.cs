@@ -48,7 +48,7 @@ namespace VSA
                 p.Color = Color.White;
                 marker = e.X;
                 displayMarker = true;
-                targetScratch.StartAnalysisAt = e.X - ScratchStartOffset;
+                targetScratch.StartAnalysisAt = e.X - targetScratch.ConvertMMtoPixels(ScratchStartOffset);
 
                 //Let the targetScartch know that we need save it out becuase we've
                 //updated the StartAnalysisAt and it will need to be recalculated.
@@ -151,6 +151,7 @@ namespace VSA
             {
                 displayScratch.processedImage.Save(saveFileDialog1.FileName, ImageFormat.Png);
             }
+            saveFileDialog1.Dispose();
         }
 
         private void saveScratchRegionToolStripMenuItem_Click(object sender, System.EventArgs e)
@@ -165,6 +166,7 @@ namespace VSA
             {
                 ScratchRawImage.Image.Save(saveFileDialog1.FileName, ImageFormat.Png);
             }
+            saveFileDialog1.Dispose();
         }
 
         private void startAnalysisFromToolStripMenuItem_Click(object sender, System.EventArgs e)

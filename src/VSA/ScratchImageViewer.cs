@@ -17,6 +17,11 @@ namespace VSA
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                p.Dispose();
+                m.Dispose();
+            }
             base.Dispose(disposing);
         }
 
