@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using ScratchDataViewer;
 using Xunit;
 
@@ -15,6 +16,8 @@ namespace VSA.Tests
             ScratchData data = new ScratchData();
 
             Assert.True(data.LoadData(TestFiles.WriteScratch4(Path.Combine(_folder, "P_1.csv"))));
+            // The file is let go once read.
+            File.Open(Path.Combine(_folder, "P_1.csv"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 
             Assert.Equal("2026-12-13 10:00", data.TimeOfTest);
             Assert.Equal(6, data.FileVersion);
@@ -61,6 +64,7 @@ namespace VSA.Tests
             ScratchData data = new ScratchData();
 
             Assert.True(data.LoadData(TestFiles.WriteScratch3(Path.Combine(_folder, "s3.txt"))));
+            File.Open(Path.Combine(_folder, "s3.txt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 
             Assert.Equal(-1, data.FileVersion);
             Assert.Equal(new[] { 40, 100, 1000 }, new[] { data.Length, data.Velocity, data.CaptureRate });
@@ -132,6 +136,41 @@ namespace VSA.Tests
         }
 
         [Fact]
+        public void Copy_KeepsTheHeaderAndEverySeries()
+        {
+            ScratchData original = new ScratchData();
+            original.LoadData(TestFiles.WriteScratch4(Path.Combine(_folder, "copy.csv")));
+            original.PContrast.AddRange(Enumerable.Range(0, 600).Select(i => i / 600.0));
+            original.CreateDataSets();
+
+            ScratchData copy = original.Copy();
+
+            Assert.Equal(original.gPContrast.Select(p => p.Y), copy.gPContrast.Select(p => p.Y));
+            Assert.Equal(original.Tare, copy.Tare);
+            Assert.Equal(new object[] { original.TimeOfTest, original.MHC, original.Comments }, new object[] { copy.TimeOfTest, copy.MHC, copy.Comments });
+        }
+
+        [Fact]
+        public void SavedVersion3_GetsItsFrictionSeriesFromTheLoads()
+        {
+            ScratchData data = new ScratchData();
+            data.LoadData(TestFiles.WriteScratch4(Path.Combine(_folder, "v3.csv")));
+            SerializationInfo all = new SerializationInfo(typeof(ScratchData), new FormatterConverter());
+            data.GetObjectData(all, new StreamingContext());
+            SerializationInfo v3 = new SerializationInfo(typeof(ScratchData), new FormatterConverter());
+            foreach (SerializationEntry entry in all)
+            {
+                v3.AddValue(entry.Name, entry.Name == "Version" ? 3 : entry.Value);
+            }
+
+            ScratchData read = new ScratchData(v3, new StreamingContext());
+            read.FixVersion2Data();
+
+            Assert.Equal(data.XLoad.Select((x, i) => x / data.ZLoad[i]), read.SCoF);
+            Assert.Equal(data.gXLoad.Count, read.gSCoF.Count);
+        }
+
+        [Fact]
         public void CalculateMeanAt_DividesByTheWholeWindowAtTheEdges()
         {
             ScratchData data = new ScratchData();
@@ -175,14 +214,21 @@ namespace VSA.Tests
             Assert.True(data.SaveScratch3Version(saved));
             string[] lines = File.ReadAllLines(saved);
 
-            Assert.Equal(new[] { "Version: 6", "Scratch Length: 40", "Starting Load: 2", "Ending Load: 30", "Scratch Velocity: 100", "ZLoad Tare Value: 0.5" },
+            Assert.Equal(new[] { "Version: -1", "Scratch Length: 40", "Starting Load: 2", "Ending Load: 30", "Scratch Velocity: 100", "ZLoad Tare Value: 0.5" },
                          lines.Skip(1).Take(6));
             Assert.Equal("Comments:", lines[13]);
             Assert.Equal("Time (s) - X Load (N) - Z Load (N) - X Pos. (mm) - Z Pos. (um)", lines[14]);
             // Whole tens of samples only; the position runs from 0 at the start over the length.
+            // The lateral load is turned over again and the normal load carries its tare, as in
+            // a Scratch3 file, so the Scratch3 loader reads back the same loads.
             Assert.Equal(15 + 590, lines.Length);
-            Assert.Equal("0.102000,0.642000,2.140000,0.000000,0.000000", lines[15 + 102]);
-            Assert.Equal("0.302000,4.842000,16.140000,20.000000,0.000000", lines[15 + 302]);
+            Assert.Equal("0.102000,-0.642000,2.640000,0.000000,0.000000", lines[15 + 102]);
+            Assert.Equal("0.302000,-4.842000,16.640000,20.000000,0.000000", lines[15 + 302]);
+            ScratchData reloaded = new ScratchData();
+            Assert.True(reloaded.LoadData(saved));
+            Assert.Equal(-1, reloaded.FileVersion);
+            Assert.Equal(data.XLoad.Take(590), reloaded.XLoad.Select(x => System.Math.Round(x, 6)));
+            Assert.Equal(data.ZLoad.Take(590).Select(z => System.Math.Round(z, 6)), reloaded.ZLoad.Select(z => System.Math.Round(z, 6)));
         }
     }
 }

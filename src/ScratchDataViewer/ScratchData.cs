@@ -156,6 +156,11 @@ namespace ScratchDataViewer
             dataCopy.CaptureRate = this.CaptureRate;
             dataCopy.DataPoints = this.DataPoints;
             dataCopy.FilterScratchStart = this.FilterScratchStart;
+            dataCopy.Tare = (double[])this.Tare.Clone();
+            dataCopy.IsKatoFile = this.IsKatoFile;
+            dataCopy.TimeOfTest = this.TimeOfTest;
+            dataCopy.MHC = this.MHC;
+            dataCopy.Comments = this.Comments;
 
             if (Version > 1 && gTime != null)
             {
@@ -199,6 +204,7 @@ namespace ScratchDataViewer
             dataCopy.XPos = new List<double>(XPos);
             dataCopy.ZPos = new List<double>(ZPos);
             dataCopy.Contrast = new List<double>(Contrast);
+            dataCopy.PContrast = new List<double>(PContrast);
             dataCopy.gContrast = this.gContrast.Clone();
 
             dataCopy.gPContrast = this.gPContrast.Clone();
@@ -252,6 +258,12 @@ namespace ScratchDataViewer
                 SCoF = (List<double>)info.GetValue("SCoF", typeof(List<double>));
                 sSCoF = (List<double>)info.GetValue("sSCoF", typeof(List<double>));
                 gSCoF = (PointPairList)info.GetValue("gSCoF", typeof(PointPairList));
+            }
+            else
+            {
+                SCoF = new List<double>();
+                sSCoF = new List<double>();
+                gSCoF = new PointPairList();
             }
 
             if (Version > 4)
@@ -448,7 +460,7 @@ namespace ScratchDataViewer
             {
                 success = LoadXLSData(filename);
             }
-            Cursor.Current = Cursors.WaitCursor;
+            Cursor.Current = Cursors.Default;
             return success;
         }
 
@@ -460,7 +472,7 @@ namespace ScratchDataViewer
         {
             TextWriter tw = new StreamWriter(filename);
             tw.WriteLine("Time of Test: " + TimeOfTest);
-            int version = 6;
+            int version = -1;
             tw.WriteLine("Version: " + version.ToString());
             tw.WriteLine("Scratch Length: " + Length.ToString());
             tw.WriteLine("Starting Load: " + StartLoad.ToString());
@@ -492,7 +504,7 @@ namespace ScratchDataViewer
                 // Time is rebuilt from the row index and CaptureRate; the stored Time list is not
                 // written.
                 double time = line / (double)CaptureRate;
-                tw.WriteLine(String.Format("{0:0.000000}", time) + "," + String.Format("{0:0.000000}", XLoad[i]) + "," + String.Format("{0:0.000000}", ZLoad[i]) + "," + String.Format("{0:0.000000}", XPos[i]) + "," + String.Format("{0:0.000000}", ZPos[i]));
+                tw.WriteLine(String.Format("{0:0.000000}", time) + "," + String.Format("{0:0.000000}", -XLoad[i]) + "," + String.Format("{0:0.000000}", ZLoad[i] + Tare[1]) + "," + String.Format("{0:0.000000}", XPos[i]) + "," + String.Format("{0:0.000000}", ZPos[i]));
                 line++;
             }
             tw.Close();
@@ -826,6 +838,10 @@ namespace ScratchDataViewer
                 catch
                 {
                     return (false);
+                }
+                finally
+                {
+                    sr.Close();
                 }
             }
             return (false);

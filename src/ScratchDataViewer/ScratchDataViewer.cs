@@ -1050,6 +1050,7 @@ namespace ScratchDataViewer {
                     image.Save(saveFileDialog1.FileName, ImageFormat.Gif);
                     break;
                 }
+                image.Dispose();
             }
         }
 
